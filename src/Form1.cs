@@ -229,9 +229,10 @@ namespace my_rs232
             foreach (object x in txtstrslist)
             {
                 string fraw = (string)x;
-                // Lines starting with '/' are skipped. Lines are never empty here because Read_txt
-                // drops blank lines, so fraw[0] cannot go out of range.
-                if (fraw[0] != '/')
+                // Lines starting with "//" are comments and skipped; a port such as /dev/ttyS0 is
+                // kept. Lines are never empty here because Read_txt drops blank lines, so fraw[0]
+                // cannot go out of range.
+                if (!fraw.StartsWith("//"))
                 {
                     // The first '#' line ends the system section; from then on every line fills
                     // Rs232_str, and j restarts at 0 so the first command is index 0.
