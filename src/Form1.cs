@@ -293,23 +293,26 @@ namespace my_rs232
             try
             {
                 // Buttons are laid out three per row: i = 4 gives Left 10 + 1*102 = 112 and Top 40
-                // + 1*27 = 67. Button i sends Rs232_str[i], so it lines up with the i-th command
-                // slot, not with the i-th true-flagged line.
-                for (int i = 0; i < but_con; i++)
+                // + 1*27 = 67. Button i is made for the i-th slot j that holds a label: bare command
+                // lines take slots too, and only a true-flagged line's slot has one in tooltip_str.
+                for (int i = 0, j = 0; j < tooltip_str.Length; j++)
                 {
+                    if (tooltip_str[j] == null)
+                        continue;//不生成按钮的控制代码
                     Button tem_but = new Button();//初始化控件
                     tem_but.Height = 25;
                     tem_but.Width = 100;
                     tem_but.Left = 10 + i % 3 * 102;
                     tem_but.Top = 40 + (i / 3) * 27;
                     tem_but.Name = "butgroup" + (i + 10);
-                    tem_but.Text = tooltip_str[i];
+                    tem_but.Text = tooltip_str[j];
                     // The Tag holds the index into Rs232_str that butgroup_click casts back to
                     // int.
-                    tem_but.Tag = i;//记录控制代码的序号
+                    tem_but.Tag = j;//记录控制代码的序号
                     tem_but.MouseClick += new MouseEventHandler(butgroup_click);
-                    toolTip1.SetToolTip(tem_but, Rs232_str[i]);//按钮显示控制代码
+                    toolTip1.SetToolTip(tem_but, Rs232_str[j]);//按钮显示控制代码
                     this.Controls.Add(tem_but);//添加到窗口
+                    i++;
                 }
             }
             catch (Exception msg)
