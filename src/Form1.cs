@@ -442,7 +442,7 @@ namespace my_rs232
             // An odd digit count returns an empty array, so nothing is written for that command.
             // Non-hex pairs make Convert.ToByte throw.
             if ((calclen * 2 - templen) != 0)
-            { Log(LogMsgType.Outgoing, "16进制需要是偶数位 控制码错误"); buffer = new byte[s.Length / 2]; return buffer; }
+            { Log(LogMsgType.Outgoing, "16进制需要是偶数位 控制码错误"); buffer = new byte[0]; return buffer; }
             else
             {
                 buffer = new byte[s.Length / 2];
