@@ -546,13 +546,14 @@ namespace my_rs232
         #endregion
         private void Form1_Shown(object sender, EventArgs e)
         {
-            // The window starts hidden in the tray, and the power-on code is sent on every launch,
-            // so an "On" or "Down" argument in Form1_Load is followed by another power-on.
+            // The window starts hidden in the tray. The power-on code is sent only on a launch
+            // without an argument; "On" and "Down" were already sent in Form1_Load.
             WindowState = FormWindowState.Minimized;
             ShowInTaskbar = false;
             notifyIcon1.Visible = true;
             //自动发送开机信号
-            SendData(Rs232_str[0]);
+            if (myarges.Length == 0)
+                SendData(Rs232_str[0]);
             // System_set[3]/[4] are a program path and a delay in seconds, and [5]/[6] are the
             // same for a second program; each runs only when both lines exist, and int.Parse
             // throws on a non-number.
