@@ -120,9 +120,12 @@ namespace my_rs232.Tests
             return Process.Start(new ProcessStartInfo(mono, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "my_rs232.exe")) { WorkingDirectory = dir, UseShellExecute = false });
         }
 
-        // Clicks OK on the message box of another process, as a user does.
-        static void ClickOk() =>
-            Process.Start("timeout", "20 xdotool search --sync --name ^OK$ mousemove --window %1 10 10 click 1").WaitForExit();
+        // Clicks OK on the message box of another copy, as a user does, until that copy ends.
+        static void ClickOk(Process copy)
+        {
+            for (int t = 0; t < 20 && !copy.WaitForExit(1000); t++)
+                Process.Start("xdotool", "search --name ^OK$ mousemove --window %1 10 10 click 1").WaitForExit();
+        }
 
         [Fact]
         public void Job1_StartBuildsButtonsGoesToTraySendsPowerOnAndStartsPrograms()
@@ -146,8 +149,8 @@ namespace my_rs232.Tests
         public void Job1_NoIniShowsTheMessageAndExits()
         {
             Process copy = Launch();
-            ClickOk();
-            Assert.True(copy.WaitForExit(10000));
+            ClickOk(copy);
+            Assert.True(copy.HasExited);
             Assert.Equal(0, copy.ExitCode);
         }
 
@@ -259,8 +262,8 @@ namespace my_rs232.Tests
             {
                 Assert.Equal("0D 0A", Received(20000));
                 Process second = Launch();
-                ClickOk();
-                Assert.True(second.WaitForExit(10000));
+                ClickOk(second);
+                Assert.True(second.HasExited);
                 Assert.Equal("", Received());
                 Assert.False(first.HasExited);
             }
