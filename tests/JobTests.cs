@@ -36,14 +36,13 @@ namespace my_rs232.Tests
             Directory.Delete(dir, true);
         }
 
-        Form1 Start(string ini, params string[] args)
+        void Start(string ini, params string[] args)
         {
             form?.Dispose();
             File.WriteAllText("232.ini", ini);
             form = new Form1(args);
             form.Show();
             Application.DoEvents();
-            return form;
         }
 
         // The codes the projector received since the last call, as "0D 0A".
