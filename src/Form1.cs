@@ -356,8 +356,8 @@ namespace my_rs232
         /// </summary>
         private void InitSeriaPort()
         {
-            // An already open port is closed and the caller's send still proceeds; the Write in
-            // SendData then finds the port closed.
+            // An already open port is closed and not opened again, so the caller's send writes
+            // nothing and the user repeats it.
             if (comport.IsOpen)
             {
                 comport.Close();                
@@ -372,7 +372,12 @@ namespace my_rs232
                 comport.DataBits = Convert.ToInt32(System_set[1]); //数据位取自配置文件
                 comport.PortName = System_set[2];          //通讯口取自配置文件
                 if (CheckCom(System_set[2]))
-                    comport.Open();
+                {
+                    // A port that another program holds cannot be opened; the send then writes
+                    // nothing.
+                    try { comport.Open(); }
+                    catch (Exception msg) { Log(LogMsgType.Error, msg.Message); }
+                }
                 else
                 {
                     Log(LogMsgType.Outgoing, "端口设置错误，或者您的计算机就没有COM端口");
@@ -402,9 +407,9 @@ namespace my_rs232
         {
             InitSeriaPort();
             byte[] comandOut = HexStringToByteArray(sendstr);
-            // The port list is checked again because Open was skipped when the name is absent;
-            // writing to an unopened port would throw.
-            if (CheckCom(System_set[2]))
+            // Only an open port is written: Open is skipped when the name is absent or the port was
+            // found open, and fails when another program holds it; writing then would throw.
+            if (comport.IsOpen)
             {
                 comport.Write(comandOut, 0, comandOut.Length);
                 Log(LogMsgType.Outgoing, ByteArrayToHexString(comandOut) + "发送完成");

@@ -186,11 +186,20 @@ namespace my_rs232.Tests
         }
 
         [Fact]
-        public void Job4_PortMissingFromGetPortNamesIsReportedAndNothingSent()
+        public void Job4_PortMissingFromGetPortNamesOrNotOpenedIsReportedAndNothingSent()
         {
             Start(Ini.Replace("ttyS90", "ttyS89"));
             Assert.Equal("", Received());
             Assert.Contains("端口设置错误，或者您的计算机就没有COM端口", Monitor);
+
+            // Listed by GetPortNames, but Open fails, as for a port that another program holds.
+            File.WriteAllText("/dev/ttyS88", "");
+            try
+            {
+                Start(Ini.Replace("ttyS90", "ttyS88"));
+                Assert.Contains("端口设置错误，或者您的计算机就没有COM端口", Monitor);
+            }
+            finally { File.Delete("/dev/ttyS88"); }
         }
 
         [Fact]
