@@ -405,8 +405,9 @@ namespace my_rs232
         /// </summary>
         private void SendData(string sendstr)
         {
-            InitSeriaPort();
+            // The code is converted before the port opens, so a code that throws leaves it closed.
             byte[] comandOut = HexStringToByteArray(sendstr);
+            InitSeriaPort();
             // Only an open port is written: Open is skipped when the name is absent or the port was
             // found open, and fails when another program holds it; writing then would throw.
             if (comport.IsOpen)
