@@ -477,7 +477,7 @@ namespace my_rs232
             rtfTerminal.Invoke(new EventHandler(delegate
             {
                 rtfTerminal.SelectedText = string.Empty;
-                rtfTerminal.AppendText(msg + "\n");
+                rtfTerminal.AppendText(msg + "\r\n");
                 rtfTerminal.ScrollToCaret();
             }));
         }

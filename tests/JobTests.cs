@@ -172,7 +172,7 @@ namespace my_rs232.Tests
             Assert.Equal(new[] { "Up", "Down", "Mute" }, Buttons.Select(b => b.Text));
             Click(Buttons[1]);
             Assert.Equal("0D 1F", Received());
-            Assert.Contains("通信端口开启\n0D 1F 发送完成\n通信端口关闭", Monitor);
+            Assert.Contains("通信端口开启\r\n0D 1F 发送完成\r\n通信端口关闭", Monitor);
         }
 
         [Fact]
