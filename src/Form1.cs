@@ -226,9 +226,8 @@ namespace my_rs232
             bool sef_set_bol = true;
             int j = 0;
             ArrayList txtstrslist = Read_txt();
-            foreach (object x in txtstrslist)
+            foreach (string fraw in txtstrslist)
             {
-                string fraw = (string)x;
                 // Lines starting with "//" are comments and skipped; a port such as /dev/ttyS0 is
                 // kept. Lines are never empty here because Read_txt drops blank lines, so fraw[0]
                 // cannot go out of range.
@@ -454,7 +453,7 @@ namespace my_rs232
                 buffer = new byte[s.Length / 2];
                 for (int i = 0; i < s.Length; i += 2)
                 {
-                    buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                    buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
                 }
                 return buffer;
             }
@@ -507,8 +506,7 @@ namespace my_rs232
         #region 监控关机消息，发送关机控制指令
         protected override void WndProc(ref Message m)
         {
-            int WM_Msg = m.Msg;
-            switch (WM_Msg)
+            switch (m.Msg)
             {
                 // The power-off code is sent before base.WndProc answers the message, so the send
                 // finishes before Windows continues shutting down.

@@ -44,7 +44,7 @@ namespace my_rs232
                 // other process with that name counts as a running copy.
                 if (process.Id != current.Id)
                 {
-                    if (process.ProcessName.ToString() == current.ProcessName.ToString())
+                    if (process.ProcessName == current.ProcessName)
                     {
                         return process;
                     }
