@@ -223,41 +223,41 @@ namespace my_rs232
 
         private void lokal_seting()
         {
-            bool sef_set_bol = true;
+            bool sys_set_bol = true;
             int j = 0;
             ArrayList txtstrslist = Read_txt();
-            foreach (string fraw in txtstrslist)
+            foreach (string oneline in txtstrslist)
             {
                 // Lines starting with "//" are comments and skipped; a port such as /dev/ttyS0 is
-                // kept. Lines are never empty here because Read_txt drops blank lines, so fraw[0]
-                // cannot go out of range.
-                if (!fraw.StartsWith("//"))
+                // kept. Lines are never empty here because Read_txt drops blank lines, so
+                // oneline[0] cannot go out of range.
+                if (!oneline.StartsWith("//"))
                 {
                     // The first '#' line ends the system section; from then on every line fills
                     // Rs232_str, and j restarts at 0 so the first command is index 0.
-                    if (fraw[0] == '#')
+                    if (oneline[0] == '#')
                     {
-                        sef_set_bol = false;
+                        sys_set_bol = false;
                         j = 0;
                     }
 
-                    if (sef_set_bol)
+                    if (sys_set_bol)
                     {
-                        if (fraw != null)
+                        if (oneline != null)
                         {
-                            System_set[j] = fraw;
+                            System_set[j] = oneline;
                             j++;
                         }
 
                     }
                     else
                     {
-                        if (fraw[0] != '#')
+                        if (oneline[0] != '#')
                         {
                             // A line without '%' is a bare hex command. A line "flag%hex%label"
                             // becomes a button only when the flag parses as true; any other flag
                             // text makes bool.Parse throw.
-                            string[] titem = fraw.Split('%');
+                            string[] titem = oneline.Split('%');
                             if (titem.Length == 1)
                             {
                                 Rs232_str[j] = titem[0];
